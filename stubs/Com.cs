@@ -56,6 +56,7 @@ namespace DirectShowLib
         {
             RegisterComImportConstructor(typeof(ComObject).FullName + "::.ctor");
             Register(typeof(ComObject).GUID, null);
+            Register(Encoder.CLSID, Encoder.Create);
         }
     }
 }

@@ -1,7 +1,10 @@
 // Stand-in for DirectShow's system device enumerator and the capture devices it lists: there are
 // no capture devices here, so it lists two test pattern cameras and a test tone microphone.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace DirectShowLib
@@ -94,13 +97,21 @@ namespace DirectShowLib
     }
 
     /// <summary>
-    /// A capture device: plain stand-in that carries its name and format.
+    /// A capture device. While the graph runs it delivers, in real time on a thread of its own, to
+    /// what its pins are connected to: a camera I420 frames of a moving test pattern, a microphone
+    /// 16-bit mono PCM of its tone, in as many blocks a second as a camera has frames.
     /// </summary>
-    public class Device : ComObject, IBaseFilter
+    class Device : ComObject, IBaseFilter, IFilter
     {
-        public readonly Guid Category;
-        public readonly string Name;
-        public readonly int Width, Height;
+        public const int FramesPerSecond = 15, SampleRate = 44100, ToneHz = 440;
+        public Guid Category { get; }
+        public string Name { get; }
+        public int Width { get; }
+        public int Height { get; }
+        internal List<Pin> Pins { get; } = new List<Pin>();
+        public FilterGraph Graph { set { } }
+        Thread thread;
+        volatile bool running;
 
         public Device(Guid category, string name, int width, int height)
         {
@@ -108,6 +119,65 @@ namespace DirectShowLib
             Name = name;
             Width = width;
             Height = height;
+            bool video = category == FilterCategory.VideoInputDevice;
+            Pins.Add(new Pin(this, PinCategory.Capture, video ? MediaType.Video : MediaType.Audio));
+            if (video)
+                Pins.Add(new Pin(this, PinCategory.Preview, MediaType.Video));
+        }
+
+        public bool Connect(Pin pin) => false;
+        public void Receive(Pin pin, byte[] sample) { }
+
+        public void Run()
+        {
+            if (running)
+                return;
+            running = true;
+            thread = new Thread(Deliver) { IsBackground = true };
+            thread.Start();
+        }
+
+        public void Stop()
+        {
+            running = false;
+            thread?.Join();
+        }
+
+        void Deliver()
+        {
+            var clock = Stopwatch.StartNew();
+            for (long block = 0; running; block++)
+            {
+                long due = block * 1000 / FramesPerSecond - clock.ElapsedMilliseconds;
+                if (due > 0)
+                    Thread.Sleep((int)due);
+                foreach (var pin in Pins)
+                    pin.Connected?.Receive(pin, Width > 0 ? Frame(block) : Tone(block));
+            }
+        }
+
+        byte[] Frame(long number)
+        {
+            var frame = new byte[Width * Height * 3 / 2];
+            for (int y = 0; y < Height; y++)
+                for (int x = 0; x < Width; x++)
+                    frame[y * Width + x] = (byte)(x + y + 4 * number);
+            for (int i = Width * Height; i < frame.Length; i++)
+                frame[i] = (byte)(i * 4 / Width + number);
+            return frame;
+        }
+
+        byte[] Tone(long block)
+        {
+            const int samples = SampleRate / FramesPerSecond;
+            var tone = new byte[samples * 2];
+            for (int i = 0; i < samples; i++)
+            {
+                short value = (short)(8000 * Math.Sin(2 * Math.PI * ToneHz * (block * samples + i) / SampleRate));
+                tone[2 * i] = (byte)value;
+                tone[2 * i + 1] = (byte)(value >> 8);
+            }
+            return tone;
         }
     }
 }
