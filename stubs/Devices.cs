@@ -24,7 +24,7 @@ namespace DirectShowLib
         public int CreateClassEnumerator(Guid category, out IEnumMoniker enumerator, CDef flags)
         {
             var monikers = Installed.Where(device => device.Category == category)
-                .Select(device => new DeviceMoniker(device.Name, () => new Device(device.Category, device.Name, device.Width, device.Height)))
+                .Select(device => new DeviceMoniker(device.Name, () => new Device(device.Category, device.Width, device.Height)))
                 .ToArray();
             enumerator = monikers.Length == 0 ? null : new DeviceEnumerator(monikers);
             return monikers.Length == 0 ? 1 : 0;
@@ -104,8 +104,6 @@ namespace DirectShowLib
     class Device : ComObject, IBaseFilter, IFilter
     {
         public const int FramesPerSecond = 15, SampleRate = 44100, ToneHz = 440;
-        public Guid Category { get; }
-        public string Name { get; }
         public int Width { get; }
         public int Height { get; }
         internal List<Pin> Pins { get; } = new List<Pin>();
@@ -113,10 +111,8 @@ namespace DirectShowLib
         Thread thread;
         volatile bool running;
 
-        public Device(Guid category, string name, int width, int height)
+        public Device(Guid category, int width, int height)
         {
-            Category = category;
-            Name = name;
             Width = width;
             Height = height;
             bool video = category == FilterCategory.VideoInputDevice;

@@ -44,7 +44,7 @@ namespace DirectShowLib
             new Method(self => Interlocked.Increment(ref Instances[self].references)),
             new Method(Release),
             new MethodWithArgument((self, commandLine) => Instances[self].SetCommandLine(Marshal.PtrToStringUni(commandLine))),
-            new MethodWithArgument((self, commandLine) => E_NOTIMPL), // GetCommandLine
+            new MethodWithArgument((self, value) => E_NOTIMPL),       // GetCommandLine
             new Method(self => Instances[self].End()),                // Stop_PauseWhenStop
         };
         static readonly IntPtr VTable = Marshal.AllocHGlobal(IntPtr.Size * Methods.Length);
