@@ -54,9 +54,22 @@ namespace DirectShowLib
     }
 
     /// <summary>
-    /// A device's moniker, which is also the property bag that BindToStorage gives.
+    /// A device's property bag, which BindToStorage gives: it holds the device's friendly name.
     /// </summary>
-    class DeviceMoniker : ComObject, IMoniker, IPropertyBag
+    class DevicePropertyBag : ComObject, IPropertyBag
+    {
+        readonly string name;
+
+        public DevicePropertyBag(string name) { this.name = name; }
+
+        public int Read(string property, out object value, IErrorLog errorLog)
+        {
+            value = property == "FriendlyName" ? name : null;
+            return value == null ? unchecked((int)0x80070057) : 0;
+        }
+    }
+
+    class DeviceMoniker : ComObject, IMoniker
     {
         readonly string name;
         readonly Func<Device> create;
@@ -67,13 +80,7 @@ namespace DirectShowLib
             this.create = create;
         }
 
-        public int Read(string property, out object value, IErrorLog errorLog)
-        {
-            value = property == "FriendlyName" ? name : null;
-            return value == null ? unchecked((int)0x80070057) : 0;
-        }
-
-        public void BindToStorage(IBindCtx context, IMoniker left, ref Guid iid, out object storage) => storage = this;
+        public void BindToStorage(IBindCtx context, IMoniker left, ref Guid iid, out object storage) => storage = new DevicePropertyBag(name);
         public void BindToObject(IBindCtx context, IMoniker left, ref Guid iid, out object device) => device = create();
 
         public void GetClassID(out Guid classID) => throw new NotImplementedException();

@@ -40,7 +40,7 @@ namespace Calvalor
             [PreserveSig]
             int Stop_PauseWhenStop();
             [PreserveSig]
-            int GetCurrentLog([In, MarshalAs(UnmanagedType.Bool)]bool OnlyIfUpdated,[In, MarshalAs(UnmanagedType.AnsiBStr)]IntPtr pBuffer,[In]int MaxBufferSize, out int CurrentLogSize, out int CurrentLogFlag);
+            int GetCurrentLog([In, MarshalAs(UnmanagedType.Bool)]bool OnlyIfUpdated,[In]IntPtr pBuffer,[In]int MaxBufferSize, out int CurrentLogSize, out int CurrentLogFlag);
             /// <summary>
             /// With PreserveSig a bool result is marshaled as a four-byte Win32 BOOL.
             /// </summary>

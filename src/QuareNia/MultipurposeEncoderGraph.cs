@@ -68,6 +68,7 @@ namespace QuareNia
                     oMonikers[0].BindToStorage(null, null, ref IIDIPropertyBag, out oPropertyBag);
                     object oObjectProperty;
                     (oPropertyBag as IPropertyBag).Read("FriendlyName", out oObjectProperty, null);
+                    Marshal.ReleaseComObject(oPropertyBag);
                     oPropertyBag = null;
 
                     ComboBox.Items.Add(oObjectProperty);
@@ -123,6 +124,7 @@ namespace QuareNia
                         oMonikers[0].BindToObject(null, null, ref IIDIBaseFilter, out IKSPropFilter);
                         Next = true;
                     }
+                    Marshal.ReleaseComObject(oPropertyBag);
                     oPropertyBag = null;
 
                     Marshal.ReleaseComObject(oMonikers[0]);
