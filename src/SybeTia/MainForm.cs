@@ -94,7 +94,7 @@ namespace SybeTia
             this.btnBuildGraphAndRun.TabIndex = 0;
             this.btnBuildGraphAndRun.Text = "1.build the graph and run";
             this.btnBuildGraphAndRun.UseVisualStyleBackColor = true;
-            this.btnBuildGraphAndRun.Click += new System.EventHandler(this.btnOpenSync_Click);
+            this.btnBuildGraphAndRun.Click += new System.EventHandler(this.btnBuildGraphAndRun_Click);
             // 
             // label1
             // 
@@ -290,9 +290,9 @@ namespace SybeTia
             this.Controls.Add(this.edtCommandLine);
             this.Name = "MainForm";
             this.Text = "Calvalor Multipurpose DirectShow Encoder demo";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
             this.Load += new System.EventHandler(this.MainForm_Load);
-            this.Resize += new System.EventHandler(this.Form1_Resize);
+            this.Resize += new System.EventHandler(this.MainForm_Resize);
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -305,7 +305,7 @@ namespace SybeTia
 			m_Graph = new MultipurposeEncoderGraph();
 			// This lets the graph write into this form's log, one blank line between entries.
 			m_Graph.m_AddToLog = new MultipurposeEncoderGraph.AddToLog(AddToLog);
-            // The video window is placed inside this panel, and Form1_Resize asks the graph to
+            // The video window is placed inside this panel, and MainForm_Resize asks the graph to
             // resize it.
             m_Graph.m_DisplayWindow = this.panel1;
         }
@@ -493,7 +493,7 @@ namespace SybeTia
 			base.WndProc (ref m);
 		}
 
-        private void Form1_Resize(object sender, EventArgs e)
+        private void MainForm_Resize(object sender, EventArgs e)
         {
             m_Graph.ResizeVideoWindow();
         }
@@ -523,7 +523,7 @@ namespace SybeTia
 		/// Any earlier graph is released first, so each click builds from scratch. A failure shows
 		/// only in the log, since OpenURL's result is not checked.
 		/// </summary>
-		private void btnOpenSync_Click(object sender, System.EventArgs e)
+		private void btnBuildGraphAndRun_Click(object sender, System.EventArgs e)
 		{
 			// close previously opened graph
 			m_Graph.CloseInterfaces();
@@ -531,7 +531,7 @@ namespace SybeTia
 			OpenURL();
         }
 
-		private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			m_Graph.CloseInterfaces();
 		}
