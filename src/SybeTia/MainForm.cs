@@ -331,7 +331,7 @@ namespace SybeTia
 		}
 
 
-		public bool OpenURL()
+		public bool BuildGraphAndRun()
 		{
             int hr = 0;
             String currentStep = "";
@@ -521,14 +521,14 @@ namespace SybeTia
 
 		/// <summary>
 		/// Any earlier graph is released first, so each click builds from scratch. A failure shows
-		/// only in the log, since OpenURL's result is not checked.
+		/// only in the log, since BuildGraphAndRun's result is not checked.
 		/// </summary>
 		private void btnBuildGraphAndRun_Click(object sender, System.EventArgs e)
 		{
 			// close previously opened graph
 			m_Graph.CloseInterfaces();
 
-			OpenURL();
+			BuildGraphAndRun();
         }
 
 		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
