@@ -196,7 +196,7 @@ namespace QuareNia
 
             if (m_videoWindow != null)
             {
-                m_videoWindow.put_Visible(0);
+                m_videoWindow.put_Visible(OABool.False);
                 // Removes the video window from the display control before the graph that owns it
                 // goes away.
                 m_videoWindow.put_Owner(IntPtr.Zero);

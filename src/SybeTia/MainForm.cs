@@ -14,7 +14,7 @@ namespace SybeTia
 		/// 0x8001 is WM_APP + 1, in the range Windows leaves to applications, so it cannot clash
 		/// with system messages. WndProc treats any message with this value as a graph event.
 		/// </summary>
-		private const int WMGraphNotify = 0x8001;
+		private const int WMGraphNotify = MultipurposeEncoderGraph.WM_GRAPHNOTIFY;
 
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.Button btnInfoLimitations;
